@@ -1,0 +1,20 @@
+using DecodeUtils;
+
+namespace DecoderFeliCa
+{
+    /// <summary>
+    /// Contains the start date, the end date and the number of patterns of a trial.
+    /// </summary>
+    public class SoSDates
+    {
+        public SoSDates(double startDate, double endDate, int nbPatternsD)
+        {
+            this.StartDate = startDate;
+            this.EndDate = endDate;
+            NbPatternsD = nbPatternsD;
+        }
+        public double StartDate { get; set; }
+        public double EndDate { get; set; }
+        public int NbPatternsD { get; set; }
+    }
+}
