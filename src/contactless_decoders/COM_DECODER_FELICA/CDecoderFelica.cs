@@ -2,13 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using MPModel.EmvModel;
-using MPModel.EmvModel.Enums;
-using MPModel.EmvModel.Events;
-using MPModel.EmvModel.APDUTypes;
-using MPModel.Messages;
-using MPModel.Messages.EventMessages;
-using MPModel.Messages.Requests.DecoderMessages;
 using DecodeUtils;
 using DecodeUtils.Events;
 using DecoderContactLess;
