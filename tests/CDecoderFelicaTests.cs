@@ -11,7 +11,6 @@ namespace DecoderFeliCa.Tests
     /// </summary>
     public class CDecoderFelicaTests
     {
-        private const string Polling = "B2 4D 06 00 FF FF 00 00 09 21";
 
         private static CEvent DecodeOne(string hex, string direction = "READER")
         {
@@ -72,7 +71,7 @@ namespace DecoderFeliCa.Tests
         [Fact]
         public void AddCrc_ChecksTheCrcOverLenAndData()
         {
-            CEvent right = DecodeOne(Polling);
+            CEvent right = DecodeOne(CTrace.Polling);
             CEvent wrong = DecodeOne("B2 4D 06 00 FF FF 00 00 09 22");
 
             Assert.Equal(EErrorCode.NO_ERROR, right.Status);

@@ -11,7 +11,6 @@ namespace DecoderFeliCa.Tests
     /// </summary>
     public class CTimingTests
     {
-        private const string Polling = "B2 4D 06 00 FF FF 00 00 09 21";
         private const string PollingResponse = "B2 4D 12 01 01 2E 4C 7A 8B 9C 0D 1E 03 01 4B 02 4F 49 93 FF CF F8";
 
         /// <summary>
@@ -19,7 +18,7 @@ namespace DecoderFeliCa.Tests
         /// </summary>
         private static List<CEvent> PollingExchange(EMimeviaDeviceType device)
         {
-            var trace = CTrace.Captured(1000000, "READER", Polling, out long end);
+            var trace = CTrace.Captured(1000000, "READER", CTrace.Polling, out long end);
             trace.AddRange(CTrace.Captured(end + 2417000, "CARD", PollingResponse, out end));
             return CTrace.Run(trace, device);
         }
@@ -40,7 +39,7 @@ namespace DecoderFeliCa.Tests
         [InlineData(9440, "Bit rate measured = fc/128", true)]
         public void CreateBitRateNode_AcceptsFc64AndFc32Only(long bit, string expected, bool flagged)
         {
-            var frame = CTrace.Run(CTrace.Captured(1000000, "READER", Polling, out _, bit)).Single();
+            var frame = CTrace.Run(CTrace.Captured(1000000, "READER", CTrace.Polling, out _, bit)).Single();
 
             CEventNode bitRate = frame.ValueNode.Children.Single(node => node.Value.StartsWith("Bit rate"));
             Assert.Equal(expected, bitRate.Value);
@@ -50,7 +49,7 @@ namespace DecoderFeliCa.Tests
         [Fact]
         public void AnalyzeTimings_GivesNoBitRateAndNoUnendedTimingWithoutPatterns()
         {
-            var frames = CTrace.Run(new[] { CTrace.Frame(1000000, "READER", Polling), CTrace.Frame(5000000, "READER", Polling) });
+            var frames = CTrace.Run(new[] { CTrace.Frame(1000000, "READER", CTrace.Polling), CTrace.Frame(5000000, "READER", CTrace.Polling) });
 
             Assert.DoesNotContain(frames.SelectMany(frame => frame.ValueNode.Children),
                 node => node.Value.StartsWith("Bit rate") || node.Value.EndsWith(" ns"));
@@ -59,8 +58,8 @@ namespace DecoderFeliCa.Tests
         [Fact]
         public void AnalyzeTimings_MeasuresPollToPollWhenNothingAnswers()
         {
-            var trace = CTrace.Captured(1000000, "READER", Polling, out long end);
-            trace.AddRange(CTrace.Captured(end + 20000000, "READER", Polling, out _));
+            var trace = CTrace.Captured(1000000, "READER", CTrace.Polling, out long end);
+            trace.AddRange(CTrace.Captured(end + 20000000, "READER", CTrace.Polling, out _));
 
             Assert.Contains("Poll to Poll = 20000000 ns", CTrace.Values(CTrace.Run(trace)[1].ValueNode));
         }

@@ -16,6 +16,11 @@ namespace DecoderFeliCa.Tests
         /// </summary>
         public const long Bit212 = 4720;
 
+        /// <summary>
+        /// A polling of every system code, its CRC 09 21.
+        /// </summary>
+        public const string Polling = "B2 4D 06 00 FF FF 00 00 09 21";
+
         public static List<CEvent> Run(IEnumerable<string> trace, EMimeviaDeviceType device = EMimeviaDeviceType.ZERO)
         {
             return CProgram.Decode(CProgram.CreateDecoder(device), trace);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DecodeUtils;
 using DecodeUtils.Events;
 
@@ -8,6 +9,20 @@ namespace DecoderFeliCa
     /// </summary>
     public class FeliCaTimingFactory
     {
+        private static readonly Dictionary<FeliCaTiming.ETimingFeliCa, string> Labels = new Dictionary<FeliCaTiming.ETimingFeliCa, string>
+        {
+            { FeliCaTiming.ETimingFeliCa.Tr0, "Tr0" },
+            { FeliCaTiming.ETimingFeliCa.Tr0Pcd, "Tr0 Reader" },
+            { FeliCaTiming.ETimingFeliCa.Tr1, "Tr1" },
+            { FeliCaTiming.ETimingFeliCa.Tr1Pcd, "Tr1 Reader" },
+            { FeliCaTiming.ETimingFeliCa.FdtCard, "FDT Card" },
+            { FeliCaTiming.ETimingFeliCa.FdtReader, "FDT Reader" },
+            { FeliCaTiming.ETimingFeliCa.CardProcessingTime, "Card Processing Time" },
+            { FeliCaTiming.ETimingFeliCa.ReaderProcessingTime, "Reader Processing Time" },
+            { FeliCaTiming.ETimingFeliCa.PollToPoll, "Poll to Poll" },
+            { FeliCaTiming.ETimingFeliCa.CardResponseTime, "Card Response Time" }
+        };
+
         /// <summary>
         /// The timings bear the same names on every capture device.
         /// </summary>
@@ -20,29 +35,7 @@ namespace DecoderFeliCa
         /// </summary>
         public string GetLabel(FeliCaTiming.ETimingFeliCa timing, CEvent constructedEvent, CEventType previousEventType)
         {
-            switch (timing)
-            {
-                case FeliCaTiming.ETimingFeliCa.Tr0:
-                    return "Tr0";
-                case FeliCaTiming.ETimingFeliCa.Tr0Pcd:
-                    return "Tr0 Reader";
-                case FeliCaTiming.ETimingFeliCa.Tr1:
-                    return "Tr1";
-                case FeliCaTiming.ETimingFeliCa.Tr1Pcd:
-                    return "Tr1 Reader";
-                case FeliCaTiming.ETimingFeliCa.FdtCard:
-                    return "FDT Card";
-                case FeliCaTiming.ETimingFeliCa.FdtReader:
-                    return "FDT Reader";
-                case FeliCaTiming.ETimingFeliCa.CardProcessingTime:
-                    return "Card Processing Time";
-                case FeliCaTiming.ETimingFeliCa.ReaderProcessingTime:
-                    return "Reader Processing Time";
-                case FeliCaTiming.ETimingFeliCa.PollToPoll:
-                    return "Poll to Poll";
-                default:
-                    return "Card Response Time";
-            }
+            return Labels[timing];
         }
 
         /// <summary>
