@@ -60,7 +60,7 @@ namespace Example
                 {
                     continue;
                 }
-                var captured = new CEvent { EventDate = double.Parse(fields[1], CultureInfo.InvariantCulture) };
+                var captured = new CEvent { EventDate = double.Parse(fields[1], CultureInfo.InvariantCulture), DateUnit = CConfigurationFlags.EEventDateUnit.NanoSecond };
                 switch (fields[0])
                 {
                     case "MOD":

@@ -121,6 +121,12 @@ namespace DecoderFeliCa
 
             // Decode Sync Code
             CurrentOffset = NB_BYTES_SYNC_CODE;
+            if (newEvent.NBBytes < NB_BYTES_SYNC_CODE + NB_BYTES_LEN + NB_BYTES_RESPONSE_CODE)
+            {
+                newEvent.EventType = new CEventType();
+                newEvent.Status = DecodeUtils.Enums.EErrorCode.INVALID_FELICA_LEN;
+                return newEvent;
+            }
 
             // Decode LEN
             DataLength = newEvent.ValueBytes[CurrentOffset];
@@ -359,6 +365,11 @@ namespace DecoderFeliCa
             newEvent.ValueNode.Value = newEvent.EventType.EventType;
 
             // Decode System Code
+            if (newEvent.NBBytes - NB_BYTES_SYNC_CODE - NB_BYTES_LEN - NB_BYTES_RESPONSE_CODE - NB_BYTES_CRC < 4)
+            {
+                newEvent.Status = DecodeUtils.Enums.EErrorCode.INVALID_FELICA_LEN;
+                return newEvent;
+            }
             byte sc1 = newEvent.ValueBytes[CurrentOffset++];
             byte sc2 = newEvent.ValueBytes[CurrentOffset++];
             string systemCode = sc1.ToString("X2") + " " + sc2.ToString("X2");

@@ -452,7 +452,7 @@ namespace DecoderFeliCa
                     bool ok = false;
                     if (isCard)
                     {
-                        if (listToUse.Count > i + 4 + 1)
+                        if (listToUse.Count > i + 4)
                         {
                             int nbPatternsShorterThan15 = 0;
                             for (int j = 1; j <= 4; j++)
@@ -617,7 +617,7 @@ namespace DecoderFeliCa
             int bitRate;
             if (dateUnit == CConfigurationFlags.EEventDateUnit.NanoSecond)
             {
-                bitRate = (int)Math.Round((((endPreambleDateEnd - startPreambleDate) / nbPatternsD)), 0);
+                bitRate = (int)Math.Round((((endPreambleDateEnd - startPreambleDate) / nbPatternsD) * Frequency / 1000), 0);
             }
             else
             {
