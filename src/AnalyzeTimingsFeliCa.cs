@@ -28,7 +28,6 @@ namespace DecoderFeliCa
                 return null;
             }
 
-            int currentDataRate = dataRate;
             if (constructedEvent.EventProtocol != EProtocol.FELICA && constructedEvent.EventProtocol != EProtocol.FELICA_212kbps)
             {
                 CurrentTimingEvent = null;
@@ -46,17 +45,16 @@ namespace DecoderFeliCa
 
             if (MimeviaDevice.MimeviaDeviceType != EMimeviaDeviceType.ACR122)
             {
-                currentDataRate = CalculateBitRate(constructedEvent.DateUnit, startPreambleDate, endPreambleDate, nbPatternsD);
-                dataRate = currentDataRate;
-                if (currentDataRate > 0)
+                dataRate = CalculateBitRate(constructedEvent.DateUnit, startPreambleDate, endPreambleDate, nbPatternsD);
+                if (dataRate > 0)
                 {
-                    bitRateEventNode = CreateBitRateNode(constructedEvent.Direction, currentDataRate);
+                    bitRateEventNode = CreateBitRateNode(constructedEvent.Direction, dataRate);
                 }
             }
 
             if (constructedEvent.IsTerminal())
             {
-                timingResult = AnalyzePcdiming(constructedEvent, startPreambleDate);
+                timingResult = AnalyzePcdTiming(constructedEvent, startPreambleDate);
             }
             else
             {
@@ -76,7 +74,7 @@ namespace DecoderFeliCa
             return timingResult;
         }
 
-        protected virtual CEventTiming AnalyzePcdiming(CEvent constructedEvent, double startPreambleDate)
+        protected virtual CEventTiming AnalyzePcdTiming(CEvent constructedEvent, double startPreambleDate)
         {
             double startCardDate = 0;
             CEventTiming timingResult = null;
@@ -153,8 +151,8 @@ namespace DecoderFeliCa
 
             if (MimeviaDevice.MimeviaDeviceType != EMimeviaDeviceType.ACR122)
             {
-                CEventTimingDetail eventTiming5bis = AddTr1Reader(tr0Reader, constructedEvent);
-                AddFdtReader(tr0Reader, eventTiming5bis, constructedEvent);
+                CEventTimingDetail tr1Reader = AddTr1Reader(tr0Reader, constructedEvent);
+                AddFdtReader(tr0Reader, tr1Reader, constructedEvent);
             }
 
             if (isNotEmpty)
@@ -198,14 +196,14 @@ namespace DecoderFeliCa
 
         protected CEventTimingDetail TransformCardProcessingInReaderProcessing(CEvent constructedEvent)
         {
-            string notUsedLabel = _factory.GetLabel(FeliCaTiming.ETimingFeliCa.CardProcessingTime, constructedEvent, PreviousEventType);
-            if (CurrentTimingEvent == null || !CurrentTimingEvent.TimingsDetails.ContainsKey(notUsedLabel))
+            string cardProcessingTimeLabel = _factory.GetLabel(FeliCaTiming.ETimingFeliCa.CardProcessingTime, constructedEvent, PreviousEventType);
+            if (CurrentTimingEvent == null || !CurrentTimingEvent.TimingsDetails.ContainsKey(cardProcessingTimeLabel))
             {
                 return null;
             }
 
-            CEventTimingDetail detail = CurrentTimingEvent.TimingsDetails[notUsedLabel];
-            CurrentTimingEvent.TimingsDetails.Remove(notUsedLabel);
+            CEventTimingDetail detail = CurrentTimingEvent.TimingsDetails[cardProcessingTimeLabel];
+            CurrentTimingEvent.TimingsDetails.Remove(cardProcessingTimeLabel);
             detail.TimingName = _factory.GetLabel(FeliCaTiming.ETimingFeliCa.ReaderProcessingTime, constructedEvent, PreviousEventType);
             detail.TimingEndValue = FindStartDateFeliCa(constructedEvent);
             CurrentTimingEvent.TimingsDetails.Add(detail.TimingName, detail);
@@ -237,9 +235,9 @@ namespace DecoderFeliCa
                 CEventTimingDetail tr0 = AddEndTr0(constructedEvent);
                 if (MimeviaDevice.MimeviaDeviceType != EMimeviaDeviceType.ACR122)
                 {
-                    CEventTimingDetail fwt = AddTr1(tr0, constructedEvent);
-                    AddFdtCard(tr0, fwt, constructedEvent);
-                    AddCardResponseTime(constructedEvent, tr0, fwt);
+                    CEventTimingDetail tr1 = AddTr1(tr0, constructedEvent);
+                    AddFdtCard(tr0, tr1, constructedEvent);
+                    AddCardResponseTime(constructedEvent, tr0, tr1);
                 }
 
                 AddEndCardProcessingTime(constructedEvent);
@@ -281,14 +279,14 @@ namespace DecoderFeliCa
 
         protected CEventTimingDetail AddEndCardProcessingTime(CEvent constructedEvent)
         {
-            CEventTimingDetail eventTimingX = null;
+            CEventTimingDetail processingTime = null;
             string processingTimeLabel = _factory.GetLabel(FeliCaTiming.ETimingFeliCa.CardProcessingTime, constructedEvent, PreviousEventType);
             if (CurrentTimingEvent != null && CurrentTimingEvent.TimingsDetails.ContainsKey(processingTimeLabel))
             {
-                eventTimingX = CurrentTimingEvent.TimingsDetails[processingTimeLabel];
-                eventTimingX.TimingEndValue = FindStartDateFeliCa(constructedEvent);
+                processingTime = CurrentTimingEvent.TimingsDetails[processingTimeLabel];
+                processingTime.TimingEndValue = FindStartDateFeliCa(constructedEvent);
             }
-            return eventTimingX;
+            return processingTime;
         }
 
         protected CEventTimingDetail AddEndTr0(CEvent constructedEvent)

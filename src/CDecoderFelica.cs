@@ -451,7 +451,7 @@ namespace DecoderFeliCa
 
 
             // Decode IDm
-            if (newEvent.NBBytes - NB_BYTES_SYNC_CODE - NB_BYTES_LEN - NB_BYTES_RESPONSE_CODE - NB_BYTES_CRC < 8)
+            if (newEvent.NBBytes - NB_BYTES_SYNC_CODE - NB_BYTES_LEN - NB_BYTES_RESPONSE_CODE - NB_BYTES_CRC < NB_BYTES_MANUFACTURE_IDm)
                 newEvent.Status = DecodeUtils.Enums.EErrorCode.INVALID_FELICA_LEN;
             else
                 AddIDmNode(requestServiceCommandValueNode, newEvent);
@@ -976,22 +976,22 @@ namespace DecoderFeliCa
         protected CEvent DecodeWriteCommand(CEvent newEvent)
         {
 
-            CEventNode writeResponseValueNode =
+            CEventNode writeCommandValueNode =
                 newEvent.ValueNode.AddChild("Write Command: " +
                 CurrentCommandCode.ToString("X2"), 1);
             newEvent.EventType = new CFelicaType(CFelicaType.EFelicaType.WRITE_COMMAND);
             newEvent.ValueNode.Value = newEvent.EventType.EventType;
 
-            AddIDtcNode(writeResponseValueNode, newEvent);
+            AddIDtcNode(writeCommandValueNode, newEvent);
 
             //nbBlocks
             byte nbBlocks = newEvent.ValueBytes[CurrentOffset++];
-            writeResponseValueNode.AddChild("Number of Blocks: " + nbBlocks.ToString("X2")
+            writeCommandValueNode.AddChild("Number of Blocks: " + nbBlocks.ToString("X2")
                 + " (" + nbBlocks + " bytes)", 1);
-            CEventNode blockListNode = writeResponseValueNode.AddChild("Block List", 0);
+            CEventNode blockListNode = writeCommandValueNode.AddChild("Block List", 0);
             Add2Or3BlockListNode(blockListNode, newEvent, nbBlocks);
 
-            CEventNode blockDataListNode = writeResponseValueNode.AddChild("Block Data", 0);
+            CEventNode blockDataListNode = writeCommandValueNode.AddChild("Block Data", 0);
             AddBlockListNode(blockDataListNode, newEvent, nbBlocks, NB_BYTES_MANUFACTURE_ID_BLOCK);
             return newEvent;
         }

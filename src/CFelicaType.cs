@@ -321,7 +321,7 @@ namespace DecoderFeliCa
                 CSettingsWrapper.LoadPropertiesFromSettings();
             }
 
-            var list = new List<string>()
+            return new List<string>()
             {
                 CSettingsWrapper.EventType_ANTHENTICATION1_COMMAND,
                 CSettingsWrapper.EventType_ANTHENTICATION2_COMMAND,
@@ -343,7 +343,6 @@ namespace DecoderFeliCa
                 CSettingsWrapper.EventType_WRITE_COMMAND,
                 CSettingsWrapper.EventType_WRITE_WITHOUT_ENCRYPTION_COMMAND
             };
-            return list;
         }
 
         /// <summary>
@@ -356,7 +355,7 @@ namespace DecoderFeliCa
             {
                 CSettingsWrapper.LoadPropertiesFromSettings();
             }
-            var list = new List<string>()
+            return new List<string>()
             {
                 CSettingsWrapper.EventType_ANTHENTICATION1_RESPONSE,
                 CSettingsWrapper.EventType_ANTHENTICATION2_RESPONSE,
@@ -378,7 +377,6 @@ namespace DecoderFeliCa
                 CSettingsWrapper.EventType_WRITE_RESPONSE,
                 CSettingsWrapper.EventType_WRITE_WITHOUT_ENCRYPTION_RESPONSE
             };
-            return list;
         }
     }
 }

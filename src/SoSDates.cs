@@ -1,9 +1,7 @@
-using DecodeUtils;
-
 namespace DecoderFeliCa
 {
     /// <summary>
-    /// Contains the start date, the end date and the number of patterns of a trial.
+    /// Contains the start date, the end date and the number of patterns of a frame's start of sequence (its preamble).
     /// </summary>
     public class SoSDates
     {
